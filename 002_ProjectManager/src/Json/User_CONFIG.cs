@@ -1,0 +1,101 @@
+using System;
+using System.Web.Script.Serialization;
+using System.Text;
+using System.IO;
+using System.Windows.Forms;
+
+namespace ProjectManager.Json
+{
+    /// <summary>
+    /// Loads and saves Company and User in usercfg.json, in the application folder.
+    /// </summary>
+    class User_CONFIG 
+    {
+        public struct User_Data
+        {
+            public string Company { get; set; }
+            public string User { get; set; }
+        }
+
+        public User_Data UserData;
+
+        JavaScriptSerializer JSS;
+
+        string Josn_Path;
+
+        /// <summary>
+        /// Returns false when the file is missing or its contents fail to deserialize; UserData
+        /// then keeps its earlier value. This also sets Josn_Path, which Json_WriteConfig needs.
+        /// </summary>
+        public bool Json_ReadConfig()
+        {
+            Josn_Path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"\usercfg.json";
+            if (!File.Exists(Josn_Path))
+                return false;
+
+            FileStream stream = new FileStream(Josn_Path, FileMode.Open);
+            if (stream == null)
+            {
+                stream.Close();
+                return false;
+            }
+            else
+            {
+                try
+                {
+                    StreamReader sr = new StreamReader(stream);
+                    string s = "";
+                    // Lines are joined without separators, so newlines inside JSON string values
+                    // are lost.
+                    string buffer = sr.ReadLine();
+                    while (buffer != null)
+                    {
+                        s += buffer;
+                        buffer = sr.ReadLine();
+                    }
+                    stream.Close();
+                    //反序列化
+                    JSS = new JavaScriptSerializer();
+                    UserData = JSS.Deserialize<User_Data>(s);
+                    return true;
+                }
+                catch
+                {
+                    stream.Close();
+                    return false;
+                }
+            }
+        }
+
+        private string ScriptSerialize(User_Data customer)
+        {
+            JavaScriptSerializer thisSerializer = new JavaScriptSerializer();
+            return thisSerializer.Serialize(customer);
+        }
+
+        public bool Json_WriteConfig()
+        {
+            // FileMode.Create truncates an existing file. Josn_Path is null until Json_ReadConfig
+            // has run.
+            FileStream fs = new FileStream(Josn_Path, FileMode.Create);
+            try
+            {
+                if (!File.Exists(Josn_Path))
+                {
+                    File.Create(Josn_Path);
+                }
+                StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
+                string s = ScriptSerialize(UserData);
+                sw.Write(s);
+                sw.Flush();
+                fs.Close();
+                return true;
+            }
+            catch
+            {
+                fs.Close();
+                return false;
+            }
+        }
+    }
+}
