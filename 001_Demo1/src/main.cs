@@ -8,9 +8,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 
-using Demo1.Json;
-using Demo1.PDriver;
-using knxIPBridge.json;
+using ProjectManager.Json;
+using ProjectManager.PDriver;
 
 namespace Demo1
 {
@@ -94,7 +93,7 @@ namespace Demo1
             mUserCfg.serverWriteConfig();
         }
 
-        private knxIPBridge.json.getDomainResult nMgmServerResult;
+        private ProjectManager.Json.getDomainResult nMgmServerResult;
 
         private void Form1_Load(object sender, EventArgs e)
         {
@@ -156,7 +155,7 @@ namespace Demo1
             try
             {
                 string rt = WebPostGet.urlGetData("http://config.ixtarix.example/domain/getdm?urltype=ip2mgm");
-                nMgmServerResult = knxIPBridge.json.jsondecode.decodeGetDomainResult(rt);
+                nMgmServerResult = ProjectManager.Json.jsondecode.decodeGetDomainResult(rt);
                 if (!nMgmServerResult.success)
                 {
                     MessageBox.Show("获取管理服务器URL出错！");

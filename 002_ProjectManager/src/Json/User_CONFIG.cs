@@ -19,6 +19,20 @@ namespace ProjectManager.Json
 
         public User_Data UserData;
 
+        /// <summary>
+        /// The RabbitMQ broker that RbtMQ connects with: host, account, TLS flag and virtual host (path).
+        /// </summary>
+        public struct Server_Config
+        {
+            public string serverUrl;
+            public string user;
+            public string password;
+            public bool tlsEnable;
+            public string path;
+        }
+
+        public Server_Config mServerConfig;
+
         JavaScriptSerializer JSS;
 
         string Josn_Path;
@@ -94,6 +108,40 @@ namespace ProjectManager.Json
             catch
             {
                 fs.Close();
+                return false;
+            }
+        }
+
+        string Server_Path
+        {
+            get { return AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"\servercfg.json"; }
+        }
+
+        /// <summary>
+        /// Reads servercfg.json from the application folder; false when it is missing or unreadable.
+        /// </summary>
+        public bool serverReadConfig()
+        {
+            try
+            {
+                mServerConfig = new JavaScriptSerializer().Deserialize<Server_Config>(File.ReadAllText(Server_Path));
+                return mServerConfig.serverUrl != null;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool serverWriteConfig()
+        {
+            try
+            {
+                File.WriteAllText(Server_Path, new JavaScriptSerializer().Serialize(mServerConfig), Encoding.UTF8);
+                return true;
+            }
+            catch
+            {
                 return false;
             }
         }

@@ -9,11 +9,11 @@ namespace ProjectManager.PDriver
         /// Because this is a struct, each assignment copies all six fields, and changes to a copy
         /// never reach the original.
         /// </summary>
-        public string Uid;    //  编号
-        public string DevDesc;   // 描述
-        public string ProjDesc;  // 项目描述
-        public string Company;
-        public int LoginTime;   // 登录次数
+        public string DeviceUid;    //  编号
+        public string DeviceDesc;   // 描述
+        public string ProjectDesc;  // 项目描述
+        public string CompanyDesc;
+        public int nAliveTime;   // 登录时间 (unix seconds)
         public string LoginIP;    // 登录IP
     }
 
@@ -33,5 +33,13 @@ namespace ProjectManager.PDriver
     {
         public string Uid;
         public string DevOwn;
+    }
+
+    /// <summary>
+    /// One firmware (IAP) frame sent to the device; byte 2 carries its sequence number.
+    /// </summary>
+    public struct IAPDatas
+    {
+        public byte[] nData;
     }
 }

@@ -5,7 +5,7 @@ using System.IO.Compression;
 
 namespace ProjectManager.PDriver
 {
-    class webPostGet
+    class WebPostGet
     {
         /// <summary>
         /// Session cookies shared by every PostData call. Login replaces this container, so later
