@@ -122,7 +122,7 @@ namespace ProjectManager.PDriver
 
                 Stream myStream = myHttpWebResponse.GetResponseStream();
                 StreamReader myStreamReader = new StreamReader(myStream);
-                return myStreamReader.ReadToEnd();
+                using (myHttpWebResponse) return myStreamReader.ReadToEnd();
             }
             catch (System.Exception)
             {
