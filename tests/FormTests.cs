@@ -66,10 +66,10 @@ namespace Tests
             Pump(() => false, 300);
         }
 
-        object Call(string name, params object[] args)
+        void Call(string name)
         {
             MethodInfo m = typeof(main).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
-            return m.Invoke(mForm, args.Length > 0 ? args : m.GetParameters().Length == 0 ? null : new object[] { null, EventArgs.Empty });
+            m.Invoke(mForm, m.GetParameters().Length == 0 ? null : new object[] { null, EventArgs.Empty });
         }
 
         T Field<T>(string name)
@@ -204,25 +204,32 @@ namespace Tests
             using (UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 IPEndPoint server = new IPEndPoint(IPAddress.Loopback, 3671);
-                byte[] hpai = { 8, 1, 127, 0, 0, 1, (byte)(((IPEndPoint)client.Client.LocalEndPoint).Port >> 8), (byte)((IPEndPoint)client.Client.LocalEndPoint).Port };
-                Func<ushort, byte[], byte[]> exchange = (service, body) =>
+                int port = ((IPEndPoint)client.Client.LocalEndPoint).Port;
+                byte[] hpai = { 8, 1, 127, 0, 0, 1, (byte)(port >> 8), (byte)port };
+                Action<ushort, byte[]> send = (service, body) =>
                 {
-                    if (service != 0) client.Send(Frame(service, body), 6 + body.Length, server);
-                    Assert.True(Pump(() => client.Available > 0, 3000), "no answer to " + service.ToString("X4"));
+                    byte[] frame = new byte[] { 6, 0x10, (byte)(service >> 8), (byte)service, 0, (byte)(6 + body.Length) }.Concat(body).ToArray();
+                    client.Send(frame, frame.Length, server);
+                };
+                Func<byte[]> receive = () =>
+                {
+                    Assert.True(Pump(() => client.Available > 0, 3000), "no frame from the tunnel");
                     IPEndPoint from = null;
                     return client.Receive(ref from);
                 };
 
-                byte[] response = exchange(0x0205, hpai.Concat(hpai).Concat(new byte[] { 4, 4, 2, 0 }).ToArray());
+                send(0x0205, hpai.Concat(hpai).Concat(new byte[] { 4, 4, 2, 0 }).ToArray());
+                byte[] response = receive();
                 Assert.Equal(new byte[] { 0x02, 0x06 }, response.Skip(2).Take(2));
                 Assert.Equal(0, response[7]);
                 byte channel = response[6];
 
                 byte[] groupWrite = { 0x11, 0x00, 0xBC, 0xE0, 0x11, 0xFF, 0x08, 0x01, 0x01, 0x00, 0x81 };
-                byte[] ack = exchange(0x0420, new byte[] { 4, channel, 0, 0 }.Concat(groupWrite).ToArray());
+                send(0x0420, new byte[] { 4, channel, 0, 0 }.Concat(groupWrite).ToArray());
+                byte[] ack = receive();
                 Assert.Equal(new byte[] { 0x04, 0x21, 0, 10, 4, channel, 0, 0 }, ack.Skip(2));
 
-                byte[] back = exchange(0, null);
+                byte[] back = receive();
                 Assert.Equal(new byte[] { 0x04, 0x20 }, back.Skip(2).Take(2));
                 Assert.Equal(new byte[] { 0x29 }.Concat(groupWrite.Skip(1)), back.Skip(10));
             }
@@ -231,11 +238,6 @@ namespace Tests
             Assert.Equal("knxNetIP已断开", Field<ToolStripStatusLabel>("tssl_KnxUdpStatus").Text);
             Connect("KB10000001");
             Assert.Equal("knxNetIP已打开", Field<ToolStripStatusLabel>("tssl_KnxUdpStatus").Text);
-        }
-
-        static byte[] Frame(ushort service, byte[] body)
-        {
-            return new byte[] { 6, 0x10, (byte)(service >> 8), (byte)service, 0, (byte)(6 + body.Length) }.Concat(body).ToArray();
         }
     }
 }
