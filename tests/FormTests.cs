@@ -148,6 +148,10 @@ namespace Tests
             Assert.Equal("登陆", Field<Button>("button2").Text);
             Assert.Empty(projects.Items);
             Assert.Empty(Column(2));
+
+            Field<TextBox>("tb_Company").Text = "Bauer & Sohn";
+            Call("button2_Click");
+            Assert.Equal(new[] { "KB30000001" }, Column(2));
         }
 
         [Fact]

@@ -177,7 +177,7 @@ namespace Demo1
 
             if (!UserLoginStatus)
             {
-                string[] TestData = PostDataToServer("action=engineer_login&company=" + tb_Company.Text.Trim() + "&user=" + tb_User.Text.Trim() + "&pwd=" + MD5Encrypt(tb_Pwd.Text.Trim()).ToLower());
+                string[] TestData = PostDataToServer("action=engineer_login&company=" + Uri.EscapeDataString(tb_Company.Text.Trim()) + "&user=" + Uri.EscapeDataString(tb_User.Text.Trim()) + "&pwd=" + MD5Encrypt(tb_Pwd.Text.Trim()).ToLower());
                 if (TestData.Length < 2) return;
                 if (TestData[0] != "1")
                 {
@@ -236,12 +236,12 @@ namespace Demo1
                 {
                     continue;
                 }
-                mProjectDevList[index].DeviceUid = unpacklist[0];
-                mProjectDevList[index].DeviceDesc = unpacklist[1];
-                mProjectDevList[index].ProjectDesc = unpacklist[2];
-                mProjectDevList[index].CompanyDesc = unpacklist[3];
-                mProjectDevList[index].nAliveTime = Int32.Parse(unpacklist[4]);
-                mProjectDevList[index].LoginIP = unpacklist[5];
+                mProjectDevList[mProjectDevCnt].DeviceUid = unpacklist[0];
+                mProjectDevList[mProjectDevCnt].DeviceDesc = unpacklist[1];
+                mProjectDevList[mProjectDevCnt].ProjectDesc = unpacklist[2];
+                mProjectDevList[mProjectDevCnt].CompanyDesc = unpacklist[3];
+                mProjectDevList[mProjectDevCnt].nAliveTime = Int32.Parse(unpacklist[4]);
+                mProjectDevList[mProjectDevCnt].LoginIP = unpacklist[5];
                 mProjectDevCnt++;
 
                 if (!mProjectDesc.Contains(unpacklist[2])) mProjectDesc.Add(unpacklist[2], "1");
@@ -252,7 +252,7 @@ namespace Demo1
 
         private void ListProjectDevice()
         {
-            if (mProjectDesc == null) return;
+            if (mProjectDesc == null || mProjectDesc.Count == 0) return;
 
             foreach (DictionaryEntry d in mProjectDesc)
             {
@@ -548,13 +548,13 @@ namespace Demo1
                 mDirectoryPath = Path.GetDirectoryName(mFilePath);
                 try
                 {
-                    FileStream file = new FileStream(theDialog.FileName, FileMode.Open);
-                    BinaryReader br = new BinaryReader(file);
-                    ReadBinSize = br.BaseStream.Length;
-                    br.BaseStream.Position = 0;
-                    for (long i = 0; i < ReadBinSize; i++) ReadBinBuf[i] = br.ReadByte();
-                    br.Close();
-                    file.Close();
+                    using (FileStream file = new FileStream(theDialog.FileName, FileMode.Open))
+                    using (BinaryReader br = new BinaryReader(file))
+                    {
+                        ReadBinSize = br.BaseStream.Length;
+                        br.BaseStream.Position = 0;
+                        for (long i = 0; i < ReadBinSize; i++) ReadBinBuf[i] = br.ReadByte();
+                    }
                     return true;
                 }
                 catch
@@ -628,7 +628,7 @@ namespace Demo1
             else
             {
                 mIAPDataIndex = 0;
-                CarryOutUpgrade();
+                if (CarryOutUpgrade()) mIAPDataIndex++;
             }
         }
         /// <summary>
@@ -642,7 +642,7 @@ namespace Demo1
             mRepeatTimer--;
             if (mRepeatTimer < 1)
             {
-                mMyRabbitMQ.SendBytesDataToDevice(mIAPData[mIAPDataIndex].nData);
+                mMyRabbitMQ.SendBytesDataToDevice(mIAPData[mIAPDataIndex - 1].nData);
             }
         }
 
@@ -755,7 +755,7 @@ namespace Demo1
         {
             try
             {
-                System.Diagnostics.Process.Start(nMgmServerResult.result + "/ips/upgrade_2.php");
+                System.Diagnostics.Process.Start("http://" + nMgmServerResult.result + "/ips/upgrade_2.php");
             }
             catch { }
         }

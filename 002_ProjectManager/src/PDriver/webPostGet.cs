@@ -33,24 +33,26 @@ namespace ProjectManager.PDriver
                 // The length is the UTF-8 byte count, not the character count. For example, "a=é"
                 // is 3 characters but 4 bytes.
                 myRequest.ContentLength = postData.Length;
-                Stream newStreamPOST = myRequest.GetRequestStream();
-                newStreamPOST.Write(postData, 0, postData.Length);
-                HttpWebResponse response = (HttpWebResponse)myRequest.GetResponse();
-                // This runs after GetResponse, when the container already holds the cookies the
-                // login reply set.
-                mCookies = myRequest.CookieContainer;
-                Stream st = response.GetResponseStream();
-                // AutomaticDecompression is not set, so a gzip reply arrives still compressed and
-                // must be unwrapped here.
-                if (response.Headers["Content-Encoding"] != null && response.Headers["Content-Encoding"].ToLower().Contains("gzip"))
-                {//对gzip的返回特殊处理 
-                    st = new GZipStream(st, CompressionMode.Decompress);
+                using (Stream newStreamPOST = myRequest.GetRequestStream())
+                    newStreamPOST.Write(postData, 0, postData.Length);
+                using (HttpWebResponse response = (HttpWebResponse)myRequest.GetResponse())
+                {
+                    // This runs after GetResponse, when the container already holds the cookies the
+                    // login reply set.
+                    mCookies = myRequest.CookieContainer;
+                    Stream st = response.GetResponseStream();
+                    // AutomaticDecompression is not set, so a gzip reply arrives still compressed and
+                    // must be unwrapped here.
+                    if (response.Headers["Content-Encoding"] != null && response.Headers["Content-Encoding"].ToLower().Contains("gzip"))
+                    {//对gzip的返回特殊处理 
+                        st = new GZipStream(st, CompressionMode.Decompress);
+                    }
+                    StreamReader srSend = new StreamReader(st, encoding);
+                    string strSend = srSend.ReadToEnd();
+                    srSend.Close();
+                    st.Close();
+                    return strSend;
                 }
-                StreamReader srSend = new StreamReader(st, encoding);
-                string strSend = srSend.ReadToEnd();
-                srSend.Close();
-                st.Close();
-                return strSend;
             }
             catch
             {
@@ -79,19 +81,21 @@ namespace ProjectManager.PDriver
                 Encoding encoding = Encoding.UTF8;
                 byte[] postData = encoding.GetBytes(pPostData);
                 myRequest.ContentLength = postData.Length;
-                Stream newStreamPOST = myRequest.GetRequestStream();
-                newStreamPOST.Write(postData, 0, postData.Length);
-                HttpWebResponse response = (HttpWebResponse)myRequest.GetResponse();
-                Stream st = response.GetResponseStream();
-                if (response.Headers["Content-Encoding"] != null && response.Headers["Content-Encoding"].ToLower().Contains("gzip"))
-                {//对gzip的返回特殊处理 
-                    st = new GZipStream(st, CompressionMode.Decompress);
+                using (Stream newStreamPOST = myRequest.GetRequestStream())
+                    newStreamPOST.Write(postData, 0, postData.Length);
+                using (HttpWebResponse response = (HttpWebResponse)myRequest.GetResponse())
+                {
+                    Stream st = response.GetResponseStream();
+                    if (response.Headers["Content-Encoding"] != null && response.Headers["Content-Encoding"].ToLower().Contains("gzip"))
+                    {//对gzip的返回特殊处理 
+                        st = new GZipStream(st, CompressionMode.Decompress);
+                    }
+                    StreamReader srSend = new StreamReader(st, encoding);
+                    string strSend = srSend.ReadToEnd();
+                    srSend.Close();
+                    st.Close();
+                    return strSend;
                 }
-                StreamReader srSend = new StreamReader(st, encoding);
-                string strSend = srSend.ReadToEnd();
-                srSend.Close();
-                st.Close();
-                return strSend;
             }
             catch
             {
