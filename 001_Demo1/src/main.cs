@@ -32,10 +32,10 @@ namespace Demo1
         //等待选择工程
         DeviceInfo[] mProjectDevList;
         int mProjectDevCnt;
-        int SeverNowStamp;
+        int ServerNowStamp;
         Hashtable mProjectDesc;
 
-        private double nEndStamp;
+        private double nPingTime;
         private double nStartStamp;
 
         private int mRemoteDevVersion = 0;
@@ -177,11 +177,11 @@ namespace Demo1
 
             if (!UserLoginStatus)
             {
-                string[] TestData = PostDataToServer("action=engineer_login&company=" + Uri.EscapeDataString(tb_Company.Text.Trim()) + "&user=" + Uri.EscapeDataString(tb_User.Text.Trim()) + "&pwd=" + MD5Encrypt(tb_Pwd.Text.Trim()).ToLower());
-                if (TestData.Length < 2) return;
-                if (TestData[0] != "1")
+                string[] nLoginResult = PostDataToServer("action=engineer_login&company=" + Uri.EscapeDataString(tb_Company.Text.Trim()) + "&user=" + Uri.EscapeDataString(tb_User.Text.Trim()) + "&pwd=" + MD5Encrypt(tb_Pwd.Text.Trim()).ToLower());
+                if (nLoginResult.Length < 2) return;
+                if (nLoginResult[0] != "1")
                 {
-                    MessageBox.Show(TestData[1]);
+                    MessageBox.Show(nLoginResult[1]);
                     return;
                 }
 
@@ -189,7 +189,7 @@ namespace Demo1
                 tb_User.ReadOnly = true;
                 tb_Company.ReadOnly = true;
 
-                Unpack_DeviceList(TestData);
+                Unpack_DeviceList(nLoginResult);
                 UserLoginStatus = true;
                 button2.Text = "注销";
                 if (mUserCfg.UserData.Company != tb_Company.Text.Trim() || mUserCfg.UserData.User != tb_User.Text.Trim())
@@ -222,7 +222,7 @@ namespace Demo1
                 return;
             }
 
-            SeverNowStamp = Int32.Parse(nResult[2]);
+            ServerNowStamp = Int32.Parse(nResult[2]);
 
             int uploopcount = nResult.Length - 4;
             mProjectDevCnt = 0;
@@ -281,7 +281,7 @@ namespace Demo1
 
         private String GetDeviceAliveStatus(int timeStamp)
         {
-            int mDeltaStamp = SeverNowStamp - timeStamp;
+            int mDeltaStamp = ServerNowStamp - timeStamp;
             if (mDeltaStamp > 30) return "掉线";
             return "在线";
         }
@@ -347,10 +347,10 @@ namespace Demo1
                     if (nRecBytes[3] == 1 && nRecBytes.Length >= 7)
                     {
                         TimeSpan ts1 = new TimeSpan(DateTime.Now.Ticks);
-                        nEndStamp = (ts1.TotalMilliseconds - mMyRabbitMQ.mTestStamp);
+                        nPingTime = (ts1.TotalMilliseconds - mMyRabbitMQ.mTestStamp);
                         mHBAckFlag = true;
 
-                        set_ping_time(nEndStamp.ToString("0.00"));
+                        set_ping_time(nPingTime.ToString("0.00"));
                         mRemoteDevVersion = nRecBytes[4];
                         mRemoteDevVersion *= 256;
                         mRemoteDevVersion += nRecBytes[5];

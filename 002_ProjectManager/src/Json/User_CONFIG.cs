@@ -35,19 +35,19 @@ namespace ProjectManager.Json
 
         JavaScriptSerializer JSS;
 
-        string Josn_Path;
+        string Json_Path;
 
         /// <summary>
         /// Returns false when the file is missing or its contents fail to deserialize; UserData
-        /// then keeps its earlier value. This also sets Josn_Path, which Json_WriteConfig needs.
+        /// then keeps its earlier value. This also sets Json_Path, which Json_WriteConfig needs.
         /// </summary>
         public bool Json_ReadConfig()
         {
-            Josn_Path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"\usercfg.json";
-            if (!File.Exists(Josn_Path))
+            Json_Path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"\usercfg.json";
+            if (!File.Exists(Json_Path))
                 return false;
 
-            FileStream stream = new FileStream(Josn_Path, FileMode.Open);
+            FileStream stream = new FileStream(Json_Path, FileMode.Open);
             if (stream == null)
             {
                 stream.Close();
@@ -89,14 +89,14 @@ namespace ProjectManager.Json
 
         public bool Json_WriteConfig()
         {
-            // FileMode.Create truncates an existing file. Josn_Path is null until Json_ReadConfig
+            // FileMode.Create truncates an existing file. Json_Path is null until Json_ReadConfig
             // has run.
-            FileStream fs = new FileStream(Josn_Path, FileMode.Create);
+            FileStream fs = new FileStream(Json_Path, FileMode.Create);
             try
             {
-                if (!File.Exists(Josn_Path))
+                if (!File.Exists(Json_Path))
                 {
-                    File.Create(Josn_Path);
+                    File.Create(Json_Path);
                 }
                 StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
                 string s = ScriptSerialize(UserData);
