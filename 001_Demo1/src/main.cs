@@ -58,20 +58,20 @@ namespace Demo1
         private int mRepeatTimer;
 
         List<string> nDeviceUids = new List<string>();
-        private System.Threading.Thread nThreadForTest;
+        private Thread nThreadForTest;
 
         public main()
         {
             InitializeComponent();
         }
 
-        private void Form1_FormClosing(System.Object sender, System.Windows.Forms.FormClosingEventArgs e)
+        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
             tm_Repeat.Enabled = false;
             tm_baseTime.Enabled = false;
 
             close_AllConnection();
-            System.Environment.Exit(0);
+            Environment.Exit(0);
         }
 
         private void close_AllConnection()
@@ -93,7 +93,7 @@ namespace Demo1
             mUserCfg.serverWriteConfig();
         }
 
-        private ProjectManager.Json.getDomainResult nMgmServerResult;
+        private getDomainResult nMgmServerResult;
 
         private void Form1_Load(object sender, EventArgs e)
         {
@@ -146,16 +146,14 @@ namespace Demo1
 
         private string[] PostDataToServer(string pPostData)
         {
-            String rtData =WebPostGet.PostData("http://" + nMgmServerResult.result + "/bridge/manage.php", pPostData);
-            return rtData.Split(';');
+            return WebPostGet.PostData("http://" + nMgmServerResult.result + "/bridge/manage.php", pPostData).Split(';');
         }
 
         private bool check_server_url()
         {
             try
             {
-                string rt = WebPostGet.urlGetData("http://config.ixtarix.example/domain/getdm?urltype=ip2mgm");
-                nMgmServerResult = ProjectManager.Json.jsondecode.decodeGetDomainResult(rt);
+                nMgmServerResult = jsondecode.decodeGetDomainResult(WebPostGet.urlGetData("http://config.ixtarix.example/domain/getdm?urltype=ip2mgm"));
                 if (!nMgmServerResult.success)
                 {
                     MessageBox.Show("获取管理服务器URL出错！");
@@ -290,10 +288,7 @@ namespace Demo1
         {
             //大家注意这里的时区
             DateTime dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            long lTime = ((long)timeStamp * 10000000);
-            TimeSpan toNow = new TimeSpan(lTime);
-            DateTime targetDt = dtStart.Add(toNow);
-            return targetDt;
+            return dtStart.Add(new TimeSpan(timeStamp * TimeSpan.TicksPerSecond));
         }
 
         private void Init_DeviceListView()
@@ -306,15 +301,15 @@ namespace Demo1
             lv_DeviceList.Columns.Add("登陆时间", 135, HorizontalAlignment.Center);
             lv_DeviceList.Columns.Add("连接情况", 100, HorizontalAlignment.Center);
             lv_DeviceList.Columns.Add("Ping", 50, HorizontalAlignment.Center);
-            lv_DeviceList.DoubleClick += new System.EventHandler(this.lv_DeviceList_DoubleClick);
+            lv_DeviceList.DoubleClick += new EventHandler(this.lv_DeviceList_DoubleClick);
         }
 
         public string MD5Encrypt(string strText)
         {
             var md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] byteEnArray = System.Text.Encoding.Default.GetBytes(strText);
+            byte[] byteEnArray = Encoding.Default.GetBytes(strText);
             byte[] byteDeArray = md5.ComputeHash(byteEnArray);
-            return System.BitConverter.ToString(byteDeArray).Replace("-", "");
+            return BitConverter.ToString(byteDeArray).Replace("-", "");
         }
 
         private void button3_Click(object sender, EventArgs e)
@@ -327,14 +322,13 @@ namespace Demo1
 
         private int mMyRabbitMQ_OnQueuesDataIn(Byte[] arg)
         {
-            ASCIIEncoding asc1 = new System.Text.ASCIIEncoding();
-            String mstr = asc1.GetString(arg);
+            String mstr = Encoding.ASCII.GetString(arg);
             mstr = mstr.Replace('?', '=');
             Console.Write(mstr);
 
             if (mstr.Length < 3) return 0;
 
-            byte[] nRecBytes = System.Convert.FromBase64String(mstr);
+            byte[] nRecBytes = Convert.FromBase64String(mstr);
             mPCFromDeviceCnt++;
             printf_ReceiveData(nRecBytes);
 
@@ -346,8 +340,7 @@ namespace Demo1
                     if (nRecBytes.Length < 4) break;
                     if (nRecBytes[3] == 1 && nRecBytes.Length >= 7)
                     {
-                        TimeSpan ts1 = new TimeSpan(DateTime.Now.Ticks);
-                        nPingTime = (ts1.TotalMilliseconds - mMyRabbitMQ.mTestStamp);
+                        nPingTime = new TimeSpan(DateTime.Now.Ticks).TotalMilliseconds - mMyRabbitMQ.mTestStamp;
                         mHBAckFlag = true;
 
                         set_ping_time(nPingTime.ToString("0.00"));
@@ -373,8 +366,7 @@ namespace Demo1
 
         private void button6_Click(object sender, EventArgs e)
         {
-            TimeSpan ts1 = new TimeSpan(DateTime.Now.Ticks);
-            nStartStamp = ts1.TotalMilliseconds;
+            nStartStamp = new TimeSpan(DateTime.Now.Ticks).TotalMilliseconds;
 
             if (mMyRabbitMQ == null) return;
             mMyRabbitMQ.SendTestCommand();
@@ -408,7 +400,7 @@ namespace Demo1
 
         }
 
-        private void lv_DeviceList_DoubleClick(System.Object sender, System.EventArgs e)
+        private void lv_DeviceList_DoubleClick(object sender, EventArgs e)
         {
             selectDeviceTestSpeed();
         }
@@ -516,8 +508,7 @@ namespace Demo1
             }
             set_ping_time("-");
             mDeviceAliveFlag = false;
-            TimeSpan ts1 = new TimeSpan(DateTime.Now.Ticks);
-            nStartStamp = ts1.TotalMilliseconds;
+            nStartStamp = new TimeSpan(DateTime.Now.Ticks).TotalMilliseconds;
             mPCToDeviceCnt++;
             mMyRabbitMQ.SendTestCommand();
         }
@@ -708,7 +699,7 @@ namespace Demo1
 
         private void ThreadingForTest()
         {
-            nThreadForTest = new System.Threading.Thread(new System.Threading.ThreadStart(testProcess));
+            nThreadForTest = new Thread(new ThreadStart(testProcess));
             nThreadForTest.IsBackground = true;
             nThreadForTest.Start();
         }
@@ -737,8 +728,7 @@ namespace Demo1
         {
             if (lv_DeviceList.InvokeRequired)
             {
-                del_set_ping_time mdel = new del_set_ping_time(set_ping_time);
-                this.Invoke(mdel, new object[] { pInfo });
+                this.Invoke(new del_set_ping_time(set_ping_time), pInfo);
             }
             else
             {

@@ -83,8 +83,7 @@ namespace ProjectManager.Json
 
         private string ScriptSerialize(User_Data customer)
         {
-            JavaScriptSerializer thisSerializer = new JavaScriptSerializer();
-            return thisSerializer.Serialize(customer);
+            return new JavaScriptSerializer().Serialize(customer);
         }
 
         public bool Json_WriteConfig()
@@ -99,8 +98,7 @@ namespace ProjectManager.Json
                     File.Create(Json_Path);
                 }
                 StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
-                string s = ScriptSerialize(UserData);
-                sw.Write(s);
+                sw.Write(ScriptSerialize(UserData));
                 sw.Flush();
                 fs.Close();
                 return true;

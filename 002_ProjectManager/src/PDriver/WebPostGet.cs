@@ -105,10 +105,9 @@ namespace ProjectManager.PDriver
 
         public static string[] PostServerData(string pPostUrl, string pPostData)
         {
-            string srSend = PostData(pPostUrl, pPostData);
             // The error reply splits into two parts. A reply without '#' comes back as a single
             // element.
-            return srSend.Split('#');
+            return PostData(pPostUrl, pPostData).Split('#');
         }
 
         /// <summary>
@@ -124,8 +123,7 @@ namespace ProjectManager.PDriver
 
                 HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse();
 
-                Stream myStream = myHttpWebResponse.GetResponseStream();
-                StreamReader myStreamReader = new StreamReader(myStream);
+                StreamReader myStreamReader = new StreamReader(myHttpWebResponse.GetResponseStream());
                 using (myHttpWebResponse) return myStreamReader.ReadToEnd();
             }
             catch (System.Exception)
