@@ -121,10 +121,11 @@ namespace ProjectManager.PDriver
                 HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create(p_url);
                 myHttpWebRequest.Method = "GET";
 
-                HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse();
-
-                StreamReader myStreamReader = new StreamReader(myHttpWebResponse.GetResponseStream());
-                using (myHttpWebResponse) return myStreamReader.ReadToEnd();
+                using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse())
+                {
+                    StreamReader myStreamReader = new StreamReader(myHttpWebResponse.GetResponseStream());
+                    return myStreamReader.ReadToEnd();
+                }
             }
             catch (System.Exception)
             {
